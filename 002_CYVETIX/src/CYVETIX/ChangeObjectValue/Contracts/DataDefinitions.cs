@@ -10,6 +10,7 @@ namespace CYVETIX.ChangeObjectValue.Contracts
         public const string WizardChangeObjectValueClassBase = "CYVETIXWizardChangeObjectValueClassBase";
         public const string ContentWidgetTemplateClassBase = "PDRContentWidgetTemplateClassBase";
         public const string ContentWidgetTemplateCustom = "PDRContentWidgetTemplateCustom";
+        public const string ContentWidgetTemplateType = "PDRContentWidgetTemplateType";
         /// <summary>
         /// Has the same value as CYVETIXWizardChangeObjectValueClassAttribute.
         /// </summary>
