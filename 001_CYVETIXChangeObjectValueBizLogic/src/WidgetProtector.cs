@@ -129,7 +129,7 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
             {
                 sourcesChangeInfo = sourcesChangeInfo.MapFromJson(diffDataModelExtentionInfo.Changes["Sources"].ToJson());
                 sourcesChangeInfo.Removed = sourcesChangeInfo.Removed?.Where(name => name.StartsWithNone(paths)).ToArray();
-                sourcesChangeInfo.Added = sourcesChangeInfo.Added?.Where(prop => prop.Path.StartsWithNone(paths)).ToArray();
+                sourcesChangeInfo.Added = sourcesChangeInfo.Added?.Where(source => source.Name.StartsWithNone(paths)).ToArray();
                 sourcesChangeInfo.Modified = sourcesChangeInfo.Modified?.Where(pair => pair.Key.StartsWithNone(paths)).ToDictionary(pair => pair.Key, pair => pair.Value);
                 diffDataModelExtentionInfo.Changes["Sources"] = sourcesChangeInfo;
             }
