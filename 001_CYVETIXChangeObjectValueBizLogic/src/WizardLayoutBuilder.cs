@@ -1,6 +1,7 @@
 namespace CYVETIX.ChangeObjectValue.BizLogic
 {
     using CYVETIX.ChangeObjectValue.Contracts;
+    using CYVETIX.ChangeObjectValue.Contracts.DataContracts;
     using CYVETIX.ChangeObjectValue.Contracts.ServiceContracts;
     using EVMETO.ChangeObjectValue.Contracts.DataContracts;
     using Matrix42.Common.Json;
@@ -63,19 +64,18 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
 
         private ChangeObjectValueClassAttribute ToClassAttribute(DataRow row)
         {
-            var className = row.Field<string>("ClassName");
-            var attributeName = row.Field<string>("AttributeName");
+            var value = AttributeValue.FromDataRow(row);
             return new ChangeObjectValueClassAttribute
             {
-                AttributeName = attributeName,
-                ClassName = className,
-                Name = row.Field<string>("Name"),
-                PrefillASQL = row.Field<string>("PrefillASQL"),
-                PrefillValue = row.Field<int>("PrefillValue") == 1,
-                UpdateNull = row.Field<int>("UpdateNull") == 1,
+                AttributeName = value.AttributeName,
+                ClassName = value.ClassName,
+                Name = value.Name,
+                PrefillASQL = value.PrefillASQL,
+                PrefillValue = value.PrefillValue,
+                UpdateNull = value.UpdateNull,
 
                 // the data layer gives the attribute's type with the column it loads
-                Type = FragmentRequestBase.SimpleLoad(SPSDataEngineSchemaReader.ClassGetIDFromName(className), attributeName, string.Empty)
+                Type = FragmentRequestBase.SimpleLoad(SPSDataEngineSchemaReader.ClassGetIDFromName(value.ClassName), value.AttributeName, string.Empty)
                     .Columns[0].DataType.Name,
             };
         }
