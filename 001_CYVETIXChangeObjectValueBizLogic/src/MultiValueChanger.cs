@@ -21,9 +21,9 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
             this.dbProvider = dbProvider;
         }
 
-        private IEnumerable<Contracts.DataContracts.AttributeValue> ToAttributeValues(System.Data.DataTable table)
+        private IEnumerable<Contracts.DataContracts.AttributeValue> ToAttributeValues(DataTable table)
         {
-            return table.Rows.Cast<System.Data.DataRow>().Select(row => Contracts.DataContracts.AttributeValue.FromDataRow(row));
+            return table.Rows.Cast<DataRow>().Select(row => Contracts.DataContracts.AttributeValue.FromDataRow(row));
         }
 
         public Contracts.DataContracts.AttributeValue[] GetPrefillData(CYVETIX.ChangeObjectValue.Contracts.DataContracts.PrefillObjectMultiValueRequest request)
@@ -43,7 +43,7 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
             foreach (var attributeValue in attributeValues.Where(v => !v.PrefillValue && !string.IsNullOrEmpty(v.PrefillASQL)))
             {
                 var asql = attributeValue.PrefillASQL.TrimStart('=');
-                System.Data.DataTable defaultValueResult;
+                DataTable defaultValueResult;
                 try
                 {
                     defaultValueResult = update4u.SPS.DataLayer.FragmentRequestBase.SimpleLoad(
@@ -51,7 +51,7 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
                             asql + " AS MyColumn",
                             string.Empty);
                 }
-                catch (System.Exception e)
+                catch (Exception e)
                 {
                     this.logger.Error($"UpdateObjectMultiValue: Error while fetching ASQL default value '{attributeValue.PrefillASQL}' for {attributeValue.ClassName}.{attributeValue.AttributeName}", e);
                     throw;
@@ -70,7 +70,7 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
         {
             if (request.ObjectIDs.Length == 0)
             {
-                throw new System.Exception("No objects were selected.");
+                throw new Exception("No objects were selected.");
             }
 
             // for every class
@@ -79,13 +79,13 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
                 var className = attributeValueInClass.Key;
                 if (!update4u.SPS.DataLayer.SPSDataEngineSchemaReader.ClassExists(className))
                 {
-                    throw new System.Exception($"The class '{className}' does not exist, but is selected to be prefilled by the wizard {request.WidgetID}");
+                    throw new Exception($"The class '{className}' does not exist, but is selected to be prefilled by the wizard {request.WidgetID}");
                 }
                 var prefillTable = update4u.SPS.DataLayer.FragmentRequestBase.SimpleLoad(
                         update4u.SPS.DataLayer.SPSDataEngineSchemaReader.ClassGetIDFromName(className),
                         string.Join(",", attributeValueInClass.Select(v => v.AttributeName)),
                         "[Expression-ObjectID] IN ('" + string.Join("','", request.ObjectIDs) + "')");
-                var objectsToPrefill = prefillTable.Rows.Cast<System.Data.DataRow>();
+                var objectsToPrefill = prefillTable.Rows.Cast<DataRow>();
 
                 // for every attribute
                 foreach (var attributeValue in attributeValueInClass.Where(attribute => objectsToPrefill.Select(row => row[attribute.AttributeName]).Distinct().Count() == 1))
@@ -115,7 +115,7 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
 
             if (command.Rows.Count == 0)
             {
-                throw new System.Exception("Could not find widget for this action");
+                throw new Exception("Could not find widget for this action");
             }
 
             var widgetId = command.Rows[0].Field<Guid>("WidgetID");
@@ -139,14 +139,14 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
             {
                 this.logger.Error("ObjectReference is null, the wizard " +
                     wizard["PDRContentWidgetClassBase"].Field<string>("Name") + " wizard has to be re-enabled for ChangeObjectValue to work with the latest version.");
-                throw new Matrix42.Common.PandoraException("This ChangeObjectValue wizard has to be re-enabled after update. Consult your administrator or see the migration guide.");
+                throw new PandoraException("This ChangeObjectValue wizard has to be re-enabled after update. Consult your administrator or see the migration guide.");
             }
             foreach (var reference in parsedRequest["ObjectReferences"])
             {
-                var referenceObject = ((JObject)reference);
+                var referenceObject = (JObject)reference;
                 Contracts.DataContracts.ObjectReference ownReference = new Contracts.DataContracts.ObjectReference();
-                ownReference.EntityName = ((string)referenceObject["EntityName"]);
-                ownReference.ID = Guid.Parse(((string)referenceObject["ID"]));
+                ownReference.EntityName = (string)referenceObject["EntityName"];
+                ownReference.ID = Guid.Parse((string)referenceObject["ID"]);
                 ObjectReferences.Add(ownReference);
             }
 
@@ -192,14 +192,14 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
             }
         }
 
-        private static void FillFragmentValues(System.Data.DataRow fragment, JObject requestObject, IGrouping<string, Contracts.DataContracts.AttributeValue> config)
+        private static void FillFragmentValues(DataRow fragment, JObject requestObject, IGrouping<string, Contracts.DataContracts.AttributeValue> config)
         {
             // go over all given parameters
             foreach (Contracts.DataContracts.AttributeValue attributeValue in config)
             {
                 if (!fragment.Table.Columns.Contains(attributeValue.AttributeName))
                 {
-                    throw new System.Exception("The class '" + config.Key + "' does not contain the attribute '" + attributeValue.AttributeName + "'");
+                    throw new Exception("The class '" + config.Key + "' does not contain the attribute '" + attributeValue.AttributeName + "'");
                 }
                 var typeOfAttribute = fragment.Table.Columns[attributeValue.AttributeName].DataType;
                 object value = requestObject[attributeValue.Name];
