@@ -108,25 +108,25 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
 
         private update4u.SPS.DataLayer.SPSObject GetWizard(Guid actionObjectID)
         {
-            var command = this.dbProvider.GetUnsecureData(
+            var actionRows = this.dbProvider.GetUnsecureData(
                 "PDRActionClassBase",
                 "Widget.[Expression-ObjectID] as WidgetID",
                 $"[Expression-ObjectID] = '{actionObjectID}'");
 
-            if (command.Rows.Count == 0)
+            if (actionRows.Rows.Count == 0)
             {
                 throw new Exception("Could not find widget for this action");
             }
 
-            var widgetId = command.Rows[0].Field<Guid>("WidgetID");
-            var t = new update4u.SPS.DataLayer.ObjectRequest(
+            var widgetId = actionRows.Rows[0].Field<Guid>("WidgetID");
+            var wizard = new update4u.SPS.DataLayer.ObjectRequest(
                 Contracts.ClassAndTypeIDs.PDRContentWidgetTypeWizard,
                 widgetId);
 
-            t.IsSecured = update4u.SPS.DataLayer.Security.IsSecured.NotSecured;
+            wizard.IsSecured = update4u.SPS.DataLayer.Security.IsSecured.NotSecured;
 
-            t.Load();
-            return t.SpsObject;
+            wizard.Load();
+            return wizard.SpsObject;
         }
 
         public void UpdateMultiple(object request, Guid actionObjectID)
@@ -150,8 +150,8 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
                 ObjectReferences.Add(ownReference);
             }
 
-            var attributeReader = wizard.ObjectDataSet.Tables["CYVETIXWizardChangeObjectValueClassAttribute"];
-            var attributeValues = this.ToAttributeValues(attributeReader);
+            var attributeTable = wizard.ObjectDataSet.Tables["CYVETIXWizardChangeObjectValueClassAttribute"];
+            var attributeValues = this.ToAttributeValues(attributeTable);
             // iterate over all references
             foreach (var objectReference in ObjectReferences)
             {
@@ -160,9 +160,9 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
                     objectReference.ID);
 
                 // go over all attributes grouped by their class
-                foreach (var attributeValue in attributeValues.GroupBy(g => g.ClassName))
+                foreach (var attributeValueInClass in attributeValues.GroupBy(g => g.ClassName))
                 {
-                    var className = attributeValue.Key;
+                    var className = attributeValueInClass.Key;
 
                     // get cardinality
                     var cardinality = update4u.SPS.DataLayer.SPSDataEngineSchemaReader.ClassCardinalityUsedInType(className, objectReference.EntityName);
@@ -176,14 +176,14 @@ namespace CYVETIX.ChangeObjectValue.BizLogic
                         cardinality == update4u.SPS.DataLayer.Schema.Cardinality.Fragment_Synchron)
                     {
                         var newFragment = objectToChange.CreateFragment(className);
-                        FillFragmentValues(newFragment, parsedRequest, attributeValue);
+                        FillFragmentValues(newFragment, parsedRequest, attributeValueInClass);
                         objectToChange.AddFragment(className, newFragment);
                     }
                     // if anything else write into existing fragment
                     else
                     {
-                        var existingFragment = objectToChange[attributeValue.Key];
-                        FillFragmentValues(existingFragment, parsedRequest, attributeValue);
+                        var existingFragment = objectToChange[attributeValueInClass.Key];
+                        FillFragmentValues(existingFragment, parsedRequest, attributeValueInClass);
                     }
                 }
 
