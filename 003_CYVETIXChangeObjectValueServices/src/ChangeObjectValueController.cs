@@ -55,8 +55,7 @@ namespace CYVETIX.ChangeObjectValue.Services
                 throw new Exception("The mx-action header must have an action object ID, and at least one selected object Id.");
             // Only the first ID, the action object, is passed on; the selected IDs after it are
             // not forwarded by this method.
-            var affectedObjectIdFromHeader = parameters.First();
-            multiValueService.UpdateMultiple(request, affectedObjectIdFromHeader);
+            multiValueService.UpdateMultiple(request, parameters.First());
         }
 
         [HttpPost]
