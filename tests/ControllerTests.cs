@@ -11,7 +11,7 @@ namespace CYVETIX.ChangeObjectValue.Tests
     using Xunit;
 
     /// <summary>
-    /// Each job through the host example's configuration, with Web API's in-memory server.
+    /// Each route through the host example's configuration, with Web API's in-memory server.
     /// </summary>
     public class ControllerTests
     {
